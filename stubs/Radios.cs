@@ -38,8 +38,7 @@ namespace Windows.Devices.Radios
 
         public static Task<RadioAccessStatus> RequestAccessAsync()
         {
-            Radio radio = Machine.Current.Radio;
-            return Task.FromResult(radio == null ? RadioAccessStatus.Unspecified : radio.Access);
+            return Task.FromResult(Machine.Current.Radio.Access);
         }
 
         /// <summary>
