@@ -6,20 +6,19 @@ using BluetoothStandIn;
 
 namespace Windows.Devices.Radios
 {
+    // The first values are the defaults, so a machine file that leaves out Access is not allowed.
     public enum RadioState
     {
         Unknown,
         On,
-        Off,
-        Disabled
+        Off
     }
 
     public enum RadioAccessStatus
     {
         Unspecified,
         Allowed,
-        DeniedByUser,
-        DeniedBySystem
+        DeniedByUser
     }
 
     public class Radio
