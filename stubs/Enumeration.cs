@@ -63,10 +63,6 @@ namespace Windows.Devices.Enumeration
 
     public class DeviceWatcher
     {
-        /// <summary>
-        /// Shared by every watcher, so that all their events are raised one at a time.
-        /// </summary>
-        private static readonly object eventLock = new object();
         private readonly IReadOnlyList<DeviceInformation> devices;
         private readonly ManualResetEventSlim stopped = new ManualResetEventSlim();
 
@@ -83,42 +79,39 @@ namespace Windows.Devices.Enumeration
         }
 
         /// <summary>
-        /// On a background thread, raises Added for each device, then waits the machine's
-        /// InquiryMs and raises EnumerationCompleted unless stopped by then.
+        /// On a background thread of its own, raises Added for each device, then waits the
+        /// machine's InquiryMs and raises EnumerationCompleted unless stopped by then. As on
+        /// Windows, one watcher raises its events one at a time, while two watchers raise theirs at
+        /// once.
         /// </summary>
         public void Start()
         {
             int inquiryMs = Machine.Current.InquiryMs;
-            Task.Run(() =>
+            Task.Factory.StartNew(() =>
             {
                 foreach (DeviceInformation device in devices)
                     Raise(() => Added?.Invoke(this, device));
                 if (!stopped.Wait(inquiryMs))
                     Raise(() => EnumerationCompleted?.Invoke(this, null));
-            });
+            }, TaskCreationOptions.LongRunning);
         }
 
         /// <summary>
-        /// Ends the inquiry and raises Stopped. It may be called from inside a handler.
+        /// Ends the inquiry and raises Stopped. As on Windows, it does not wait for a handler that
+        /// is running, and it may be called from inside a handler.
         /// </summary>
         public void Stop()
         {
-            lock (eventLock)
-            {
-                if (stopped.IsSet)
-                    return;
-                stopped.Set();
-                Stopped?.Invoke(this, null);
-            }
+            if (stopped.IsSet)
+                return;
+            stopped.Set();
+            Stopped?.Invoke(this, null);
         }
 
         private void Raise(Action raise)
         {
-            lock (eventLock)
-            {
-                if (!stopped.IsSet)
-                    raise();
-            }
+            if (!stopped.IsSet)
+                raise();
         }
     }
 }
