@@ -34,10 +34,11 @@ namespace BluetoothDiag
         [SupportedOSPlatform("windows")]
         private List<BluetoothDeviceInformation> BluetoothDevices = new List<BluetoothDeviceInformation>();
         /// <summary>
-        /// WaitAsync is never awaited anywhere in this class. The semaphore therefore does not
-        /// block, and callbacks can touch the list at the same time.
+        /// Held through Monitor, so the two watchers' callbacks and the stops touch the list and
+        /// the count one at a time. A Monitor can be taken again by the thread that holds it, as
+        /// the EnumerationCompleted handlers do when they call the stop methods.
         /// </summary>
-        private SemaphoreSlim BluetoothDevicesLock = new SemaphoreSlim(1, 1);
+        private object BluetoothDevicesLock = new object();
 
         const int AddressIndex = 0;
         const int ConnectionStatusIndex = 1;
@@ -333,7 +334,7 @@ namespace BluetoothDiag
         /// </summary>
         private void StopBTDeviceWatcher()
         {
-            BluetoothDevicesLock.WaitAsync();          
+            Monitor.Enter(BluetoothDevicesLock);          
             if (BTDeviceWatcher != null)
             {
                 //Unregister the event handlers
@@ -363,13 +364,14 @@ namespace BluetoothDiag
                     watchComplete = 0;
                 }
             }
+            Monitor.Exit(BluetoothDevicesLock);
         }
 
         private void BTDeviceWatcher_Added(DeviceWatcher sender, DeviceInformation deviceInfo)
         {
             if (!cancelScan)
             {
-                BluetoothDevicesLock.WaitAsync();
+                Monitor.Enter(BluetoothDevicesLock);
                 if (sender == BTDeviceWatcher)
                 {
                     // Make sure device isn't already present in the list
@@ -392,7 +394,7 @@ namespace BluetoothDiag
                         btDeviceDetected = true;
                     }
                 }
-                BluetoothDevicesLock.Release();
+                Monitor.Exit(BluetoothDevicesLock);
             }          
         }
 
@@ -400,7 +402,7 @@ namespace BluetoothDiag
         {
             if (!cancelScan)
             {
-                BluetoothDevicesLock.WaitAsync();
+                Monitor.Enter(BluetoothDevicesLock);
                 //Protect agains being called by a different device watcher
                 if (sender == BTDeviceWatcher)
                 {
@@ -411,7 +413,7 @@ namespace BluetoothDiag
                         BluetoothDevices.Remove(bleDeviceDisplay);
                     }
                 }
-                BluetoothDevicesLock.Release();
+                Monitor.Exit(BluetoothDevicesLock);
             }
         }
 
@@ -419,7 +421,7 @@ namespace BluetoothDiag
         {
             if (!cancelScan)
             {
-                BluetoothDevicesLock.WaitAsync();
+                Monitor.Enter(BluetoothDevicesLock);
                 //Protect against being called by a different device watcher
                 if (sender == BTDeviceWatcher)
                 {
@@ -427,7 +429,7 @@ namespace BluetoothDiag
                     // pass and does not keep watching.
                     StopBTDeviceWatcher();                    
                 }
-                BluetoothDevicesLock.Release();
+                Monitor.Exit(BluetoothDevicesLock);
             }
         }
 
@@ -435,13 +437,13 @@ namespace BluetoothDiag
         {
             if (!cancelScan)
             {
-                BluetoothDevicesLock.WaitAsync();
+                Monitor.Enter(BluetoothDevicesLock);
                 //Protect against being called by a different device watcher
                 if (sender == BTDeviceWatcher)
                 {
                     Console.WriteLine("No longer watching for devices.");
                 }
-                BluetoothDevicesLock.Release();
+                Monitor.Exit(BluetoothDevicesLock);
             }
         }
         #endregion
@@ -478,7 +480,7 @@ namespace BluetoothDiag
 
         private void StopBleDeviceWatcher()
         {
-            BluetoothDevicesLock.WaitAsync();
+            Monitor.Enter(BluetoothDevicesLock);
             if (BTLEDeviceWatcher != null)
             {
                 //Unregister the event handlers
@@ -508,13 +510,14 @@ namespace BluetoothDiag
                     watchComplete = 0;
                 }
             }
+            Monitor.Exit(BluetoothDevicesLock);
         }
 
         private void BTLE_DeviceWatcher_Added(DeviceWatcher sender, DeviceInformation deviceInfo)
         {
             if (!cancelScan)
             {
-                BluetoothDevicesLock.WaitAsync();
+                Monitor.Enter(BluetoothDevicesLock);
                 if (sender == BTLEDeviceWatcher)
                 {
                     // Make sure device isn't already present in the list
@@ -535,7 +538,7 @@ namespace BluetoothDiag
                         Console.WriteLine("<ID: " + deviceInfo.Id + ">");
                     }
                 }
-                BluetoothDevicesLock.Release();
+                Monitor.Exit(BluetoothDevicesLock);
             }
         }
 
@@ -543,7 +546,7 @@ namespace BluetoothDiag
         {
             if (!cancelScan)
             {
-                BluetoothDevicesLock.WaitAsync();
+                Monitor.Enter(BluetoothDevicesLock);
                 //Protect agains being called by a different device watcher
                 if (sender == BTLEDeviceWatcher)
                 {
@@ -554,7 +557,7 @@ namespace BluetoothDiag
                         BluetoothDevices.Remove(bleDeviceDisplay);
                     }
                 }
-                BluetoothDevicesLock.Release();
+                Monitor.Exit(BluetoothDevicesLock);
             }
         }
 
@@ -562,14 +565,14 @@ namespace BluetoothDiag
         {
             if (!cancelScan)
             {
-                BluetoothDevicesLock.WaitAsync();
+                Monitor.Enter(BluetoothDevicesLock);
 
                 //Protect against being called by a different device watcher
                 if (sender == BTLEDeviceWatcher)
                 {                   
                     StopBleDeviceWatcher();                  
                 }
-                BluetoothDevicesLock.Release();
+                Monitor.Exit(BluetoothDevicesLock);
             }
         }
 
@@ -577,13 +580,13 @@ namespace BluetoothDiag
         {
             if (!cancelScan)
             {
-                BluetoothDevicesLock.WaitAsync();
+                Monitor.Enter(BluetoothDevicesLock);
                 //Protect against being called by a different device watcher
                 if (sender == BTLEDeviceWatcher)
                 {
                     Console.WriteLine("No longer watching for devices.");
                 }
-                BluetoothDevicesLock.Release();
+                Monitor.Exit(BluetoothDevicesLock);
             }
         }
         #endregion

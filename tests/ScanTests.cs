@@ -45,6 +45,20 @@ namespace BluetoothDiag.Tests
         }
 
         [Fact]
+        public void ScanKeepsEveryDeviceThatBothWatchersAddAtOnce()
+        {
+            Use(Scanner(100, Enumerable.Range(0, 2000).SelectMany(i => new[] {
+                Device(Classic, "Classic " + i, "c" + i, paired: false, present: true),
+                Device(LowEnergy, "LE " + i, "e" + i, paired: false, present: true) }).ToArray()));
+            BluetoothDiagnostic diagnostic = new BluetoothDiagnostic();
+
+            diagnostic.RunTest(0, "");
+
+            Assert.True(ResultWithin(diagnostic, 20000));
+            Assert.Equal(4000, diagnostic.GetBluetoothDeviceList().Count);
+        }
+
+        [Fact]
         public void RepairScanStopsOnceAClassicDeviceIsFound()
         {
             Use(Scanner(30000, Device(Classic, "Headset", "00:11:22:33:44:55", paired: true, present: true)));
