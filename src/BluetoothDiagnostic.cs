@@ -83,16 +83,17 @@ namespace BluetoothDiag
                 bluetoothHelper.StartBTScan(new TaskCompletedCallBack(this.UpdateTestResultCallBack));
             }
             // In repair mode the scan is cut short once a classic device shows up, or after 450
-            // polls of 100 ms, about 45 seconds. secondCounter is never reset, so later calls wait
-            // less.
+            // polls of 100 ms, about 45 seconds. The wait ends at once when no scan is held, or
+            // when a cancel drops the helper.
             if (IsRepair)
             {
-                while (!bluetoothHelper.DeviceDetected() && secondCounter < 450)
+                secondCounter = 0;
+                while (bluetoothHelper?.DeviceDetected() == false && secondCounter < 450)
                 {
                     Thread.Sleep(100);
                     secondCounter++;
                 }
-                bluetoothHelper.EarlyStopBTScan();               
+                bluetoothHelper?.EarlyStopBTScan();               
            }
             return true;
         }

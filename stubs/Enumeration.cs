@@ -24,11 +24,13 @@ namespace Windows.Devices.Enumeration
         /// Exactly the properties asked for, null where the device has none.
         /// </summary>
         public IReadOnlyDictionary<string, object> Properties { get; }
+        internal int FoundMs { get; }
 
         private DeviceInformation(MachineDevice device, IEnumerable<string> additionalProperties)
         {
             Id = device.Id;
             Name = device.Name;
+            FoundMs = device.FoundMs;
             Properties = additionalProperties.ToDictionary(key => key, key => device.Properties.TryGetValue(key, out JsonElement value) ? Machine.Value(value) : null);
         }
 
@@ -79,10 +81,10 @@ namespace Windows.Devices.Enumeration
         }
 
         /// <summary>
-        /// On a background thread of its own, raises Added for each device, then waits the
-        /// machine's InquiryMs and raises EnumerationCompleted unless stopped by then. As on
-        /// Windows, one watcher raises its events one at a time, while two watchers raise theirs at
-        /// once.
+        /// On a background thread of its own, raises Added for each device once its FoundMs has
+        /// passed, then waits the machine's InquiryMs and raises EnumerationCompleted, each unless
+        /// stopped by then. As on Windows, one watcher raises its events one at a time, while two
+        /// watchers raise theirs at once.
         /// </summary>
         public void Start()
         {
@@ -90,7 +92,8 @@ namespace Windows.Devices.Enumeration
             Task.Factory.StartNew(() =>
             {
                 foreach (DeviceInformation device in devices)
-                    Raise(() => Added?.Invoke(this, device));
+                    if (!stopped.Wait(device.FoundMs))
+                        Raise(() => Added?.Invoke(this, device));
                 if (!stopped.Wait(inquiryMs))
                     Raise(() => EnumerationCompleted?.Invoke(this, null));
             }, TaskCreationOptions.LongRunning);

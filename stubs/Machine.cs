@@ -72,5 +72,9 @@ namespace BluetoothStandIn
         public string Id { get; set; }
         public string Name { get; set; }
         public Dictionary<string, JsonElement> Properties { get; set; } = new Dictionary<string, JsonElement>();
+        /// <summary>
+        /// How long a watcher's inquiry takes to find the device after the one before it.
+        /// </summary>
+        public int FoundMs { get; set; }
     }
 }

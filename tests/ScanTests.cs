@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using static BluetoothDiag.Tests.TestMachine;
 
@@ -71,6 +74,38 @@ namespace BluetoothDiag.Tests
             Assert.True(watch.ElapsedMilliseconds < 10000);
             Assert.True(ResultWithin(diagnostic, 5000));
             Assert.Contains(diagnostic.GetBluetoothDeviceList(), device => device.Name == "Headset");
+        }
+
+        [Fact]
+        public void RepairScanWaitsAgainAfterAScanThatWaitedItsFullPeriod()
+        {
+            Use(Scanner(100));
+            BluetoothDiagnostic diagnostic = new BluetoothDiagnostic();
+            diagnostic.IsRepair = true;
+            diagnostic.RunTest(0, "");
+            Assert.True(ResultWithin(diagnostic, 5000));
+
+            Use(Scanner(30000, Device(Classic, "Headset", "00:11:22:33:44:55", paired: true, present: true, foundMs: 1000)));
+            diagnostic.RunTest(0, "");
+
+            Assert.True(ResultWithin(diagnostic, 5000));
+            Assert.Contains(diagnostic.GetBluetoothDeviceList(), device => device.Name == "Headset");
+        }
+
+        [Fact]
+        public async Task RepairModeRunsWithNoScanToWaitFor()
+        {
+            Use(Scanner(30000, Device(LowEnergy, "Band", "f1:e2:d3:c4:b5:a6", paired: false, present: true)));
+            BluetoothDiagnostic diagnostic = new BluetoothDiagnostic();
+            diagnostic.IsRepair = true;
+
+            Assert.True(diagnostic.RunTest(1, ""));
+
+            Task<bool> run = Task.Run(() => diagnostic.RunTest(0, ""));
+            Thread.Sleep(500);
+            diagnostic.SetCancelFlag(true);
+            Assert.True(await run.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.False(ResultWithin(diagnostic, 5000));
         }
 
         [Fact]

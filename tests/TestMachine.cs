@@ -24,10 +24,10 @@ namespace BluetoothDiag.Tests
             Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN", path);
         }
 
-        public static string Device(string protocolId, string name, string address, bool paired, bool present, string signalStrength = "null")
+        public static string Device(string protocolId, string name, string address, bool paired, bool present, string signalStrength = "null", int foundMs = 0)
         {
             return $$"""
-                { "Id": "{{name}}-{{address}}", "Name": "{{name}}", "Properties": {
+                { "Id": "{{name}}-{{address}}", "Name": "{{name}}", "FoundMs": {{foundMs}}, "Properties": {
                   "System.Devices.Aep.ProtocolId": "{{protocolId}}", "System.Devices.Aep.DeviceAddress": "{{address}}",
                   "System.Devices.Aep.IsPaired": {{paired.ToString().ToLower()}}, "System.Devices.Aep.IsConnected": {{paired.ToString().ToLower()}},
                   "System.Devices.Aep.IsPresent": {{present.ToString().ToLower()}}, "System.Devices.Aep.SignalStrength": {{signalStrength}} } }
