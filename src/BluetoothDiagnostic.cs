@@ -117,8 +117,9 @@ namespace BluetoothDiag
         {           
             string detailsInfo = "";
 
-            ManagementObjectSearcher Search = new ManagementObjectSearcher("SELECT * FROM  Win32_PnPEntity where PNPClass= 'Bluetooth'");
-            foreach (ManagementObject obj in Search.Get())
+            using ManagementObjectSearcher Search = new ManagementObjectSearcher("SELECT * FROM  Win32_PnPEntity where PNPClass= 'Bluetooth'");
+            using ManagementObjectCollection results = Search.Get();
+            foreach (ManagementObject obj in results)
             {
                 // A device that throws while its properties are read is logged and skipped, so one
                 // bad entry does not end the listing.
@@ -140,6 +141,7 @@ namespace BluetoothDiag
                 {
                     Console.WriteLine(ex.Message);
                 }
+                obj.Dispose();
             }
             return detailsInfo;
         }
@@ -179,14 +181,14 @@ namespace BluetoothDiag
             return BluetoothHelper.TurnBluetoothRadioOn();
         }
         /// <summary>
-        /// Runs msdt through cmd with /k and no window. The cmd process stays alive after msdt
-        /// exits and is never waited on.
+        /// Runs msdt through cmd with /c and no window, so cmd exits with msdt. It is not waited
+        /// on.
         /// </summary>
         public void LaunchBluetoothTroubleshooter()
         {           
-            string arg = "/k msdt /id BluetoothDiagnostic";
+            string arg = "/c msdt /id BluetoothDiagnostic";
             
-            Process p = new Process
+            using Process p = new Process
             {
                 StartInfo =
                 {

@@ -2,6 +2,7 @@
 // the "Wmi" section of the machine file that BLUETOOTH_STANDIN names.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Text.Json;
 using System.Text.RegularExpressions;
@@ -9,7 +10,7 @@ using BluetoothStandIn;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : Component
     {
         private readonly string query;
 
@@ -22,7 +23,7 @@ namespace System.Management
         /// Runs "SELECT * FROM Class" with an optional "WHERE Property = 'value'": the instances of
         /// that class that meet the condition, in file order.
         /// </summary>
-        public List<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
             Match wql = Regex.Match(query, @"^\s*SELECT\s+\*\s+FROM\s+(\w+)(?:\s+WHERE\s+(\w+)\s*=\s*'([^']*)')?\s*$", RegexOptions.IgnoreCase);
             if (!wql.Success)
@@ -31,14 +32,27 @@ namespace System.Management
             List<Dictionary<string, JsonElement>> instances = Machine.Current.Wmi
                 .FirstOrDefault(wmiClass => string.Equals(wmiClass.Key, wql.Groups[1].Value, StringComparison.OrdinalIgnoreCase)).Value
                 ?? new List<Dictionary<string, JsonElement>>();
-            return instances
+            return new ManagementObjectCollection(instances
                 .Select(instance => new ManagementObject(instance))
-                .Where(obj => !wql.Groups[2].Success || string.Equals(obj[wql.Groups[2].Value]?.ToString(), wql.Groups[3].Value, StringComparison.OrdinalIgnoreCase))
-                .ToList();
+                .Where(obj => !wql.Groups[2].Success || string.Equals(obj[wql.Groups[2].Value]?.ToString(), wql.Groups[3].Value, StringComparison.OrdinalIgnoreCase)));
         }
     }
 
-    public class ManagementObject
+    /// <summary>
+    /// A query's results. They hold nothing to release here, so Dispose does nothing.
+    /// </summary>
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        internal ManagementObjectCollection(IEnumerable<ManagementObject> objects) : base(objects)
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class ManagementObject : Component
     {
         private readonly Dictionary<string, JsonElement> properties;
 

@@ -35,7 +35,7 @@ namespace BluetoothDiag.Tests
         [Fact]
         public void TroubleshooterRunsMsdtThroughCmd()
         {
-            Assert.Equal("/k msdt /id BluetoothDiagnostic", RecordedArguments("cmd.exe", new BluetoothDiagnostic().LaunchBluetoothTroubleshooter));
+            Assert.Equal("/c msdt /id BluetoothDiagnostic", RecordedArguments("cmd.exe", new BluetoothDiagnostic().LaunchBluetoothTroubleshooter));
         }
 
         [Fact]
