@@ -79,6 +79,7 @@ namespace BluetoothDiag.Tests
         [Fact]
         public void RepairScanWaitsAgainAfterAScanThatWaitedItsFullPeriod()
         {
+            // No classic device shows up, so this first repair scan waits its full 45 seconds.
             Use(Scanner(100));
             BluetoothDiagnostic diagnostic = new BluetoothDiagnostic();
             diagnostic.IsRepair = true;
