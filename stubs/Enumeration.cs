@@ -93,9 +93,9 @@ namespace Windows.Devices.Enumeration
             {
                 foreach (DeviceInformation device in devices)
                     if (!stopped.Wait(device.FoundMs))
-                        Raise(() => Added?.Invoke(this, device));
+                        Added?.Invoke(this, device);
                 if (!stopped.Wait(inquiryMs))
-                    Raise(() => EnumerationCompleted?.Invoke(this, null));
+                    EnumerationCompleted?.Invoke(this, null);
             }, TaskCreationOptions.LongRunning);
         }
 
@@ -109,12 +109,6 @@ namespace Windows.Devices.Enumeration
                 return;
             stopped.Set();
             Stopped?.Invoke(this, null);
-        }
-
-        private void Raise(Action raise)
-        {
-            if (!stopped.IsSet)
-                raise();
         }
     }
 }
