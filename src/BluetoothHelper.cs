@@ -48,8 +48,7 @@ namespace BluetoothDiag
         const int TestSuccess = 1;
         const int TestCancel = 2;
         /// <summary>
-        /// Watchers per scan. The stop methods compare against the literal 2 instead of this
-        /// constant.
+        /// Watchers per scan.
         /// </summary>
         const int WatchCount = 2;
 
@@ -349,7 +348,7 @@ namespace BluetoothDiag
                 watchComplete++;
                 // Completion fires when both watchers have stopped, or right away when LE is
                 // disabled, since only one watcher was started then.
-                if (2 == watchComplete || (enableBTLE == false))
+                if (WatchCount == watchComplete || (enableBTLE == false))
                 {
                     if (cancelScan)
                     {
@@ -495,7 +494,7 @@ namespace BluetoothDiag
                 watchComplete++;
                 // Unlike the classic stop, this has no LE-disabled case. It only runs when LE is
                 // enabled, so both watchers are counted.
-                if (2 == watchComplete)
+                if (WatchCount == watchComplete)
                 {
                     if (cancelScan)
                     {
