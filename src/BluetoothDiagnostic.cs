@@ -17,7 +17,7 @@ namespace BluetoothDiag
     {
         BTWrapper btWrapper;
         BluetoothHelper bluetoothHelper;
-        int secondCounter;
+        int pollCount;
 
         public bool IsRepair;
         public string TestResults;
@@ -87,11 +87,11 @@ namespace BluetoothDiag
             // when a cancel drops the helper.
             if (IsRepair)
             {
-                secondCounter = 0;
-                while (bluetoothHelper?.DeviceDetected() == false && secondCounter < 450)
+                pollCount = 0;
+                while (bluetoothHelper?.DeviceDetected() == false && pollCount < 450)
                 {
                     Thread.Sleep(100);
-                    secondCounter++;
+                    pollCount++;
                 }
                 bluetoothHelper?.EarlyStopBTScan();               
            }
