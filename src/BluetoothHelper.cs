@@ -184,15 +184,15 @@ namespace BluetoothDiag
         /// Looks up a device by id in a copy of the list. It returns null once the scan is
         /// cancelled, whatever the list holds.
         /// </summary>
-        private BluetoothDeviceInformation FindBluetoothLEDeviceDisplay(string id)
+        private BluetoothDeviceInformation FindBluetoothDevice(string id)
         {
             if (!cancelScan)
             {
-                foreach (BluetoothDeviceInformation bleDeviceDisplay in BluetoothDevices.ToList<BluetoothDeviceInformation>())
+                foreach (BluetoothDeviceInformation bluetoothDevice in BluetoothDevices.ToList<BluetoothDeviceInformation>())
                 {
-                    if (bleDeviceDisplay.Id == id)
+                    if (bluetoothDevice.Id == id)
                     {
-                        return bleDeviceDisplay;
+                        return bluetoothDevice;
                     }
                 }
             }
@@ -374,7 +374,7 @@ namespace BluetoothDiag
                 if (sender == BTDeviceWatcher)
                 {
                     // Make sure device isn't already present in the list
-                    if (FindBluetoothLEDeviceDisplay(deviceInfo.Id) == null && deviceInfo.Name != string.Empty)
+                    if (FindBluetoothDevice(deviceInfo.Id) == null && deviceInfo.Name != string.Empty)
                     {
                         BluetoothDevices.Add(new BluetoothDeviceInformation(
                             "false",
@@ -406,10 +406,10 @@ namespace BluetoothDiag
                 if (sender == BTDeviceWatcher)
                 {
                     // Find the corresponding device which was removed and remove it from the lists'
-                    BluetoothDeviceInformation bleDeviceDisplay = FindBluetoothLEDeviceDisplay(deviceInfoUpdate.Id);
-                    if (bleDeviceDisplay != null)
+                    BluetoothDeviceInformation bluetoothDevice = FindBluetoothDevice(deviceInfoUpdate.Id);
+                    if (bluetoothDevice != null)
                     {
-                        BluetoothDevices.Remove(bleDeviceDisplay);
+                        BluetoothDevices.Remove(bluetoothDevice);
                     }
                 }
                 Monitor.Exit(BluetoothDevicesLock);
@@ -520,7 +520,7 @@ namespace BluetoothDiag
                 if (sender == BTLEDeviceWatcher)
                 {
                     // Make sure device isn't already present in the list
-                    if (FindBluetoothLEDeviceDisplay(deviceInfo.Id) == null && deviceInfo.Name != string.Empty)
+                    if (FindBluetoothDevice(deviceInfo.Id) == null && deviceInfo.Name != string.Empty)
                     {
                         BluetoothDevices.Add(new BluetoothDeviceInformation(
                             "true",
@@ -550,10 +550,10 @@ namespace BluetoothDiag
                 if (sender == BTLEDeviceWatcher)
                 {
                     // Find the corresponding device which was removed and remove it from the lists'
-                    BluetoothDeviceInformation bleDeviceDisplay = FindBluetoothLEDeviceDisplay(deviceInfoUpdate.Id);
-                    if (bleDeviceDisplay != null)
+                    BluetoothDeviceInformation bluetoothDevice = FindBluetoothDevice(deviceInfoUpdate.Id);
+                    if (bluetoothDevice != null)
                     {
-                        BluetoothDevices.Remove(bleDeviceDisplay);
+                        BluetoothDevices.Remove(bluetoothDevice);
                     }
                 }
                 Monitor.Exit(BluetoothDevicesLock);
