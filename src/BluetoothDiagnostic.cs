@@ -80,7 +80,7 @@ namespace BluetoothDiag
             {
                 TestResults = "";
                 bluetoothHelper = new BluetoothHelper(btWrapper);               
-                bluetoothHelper.StartBTScan(new TaskCompletedCallBack(this.UpdateTestResultCallBack));
+                bluetoothHelper.StartBTScan(UpdateTestResultCallBack);
             }
             // In repair mode the scan is cut short once a classic device shows up, or after 450
             // polls of 100 ms, about 45 seconds. The wait ends at once when no scan is held, or
@@ -186,14 +186,12 @@ namespace BluetoothDiag
         /// </summary>
         public void LaunchBluetoothTroubleshooter()
         {           
-            string arg = "/c msdt /id BluetoothDiagnostic";
-            
             using Process p = new Process
             {
                 StartInfo =
                 {
                     FileName = "cmd.exe",
-                    Arguments = arg,
+                    Arguments = "/c msdt /id BluetoothDiagnostic",
                     UseShellExecute = false,
                     CreateNoWindow = true
                 }

@@ -188,7 +188,7 @@ namespace BluetoothDiag
         {
             if (!cancelScan)
             {
-                foreach (BluetoothDeviceInformation bluetoothDevice in BluetoothDevices.ToList<BluetoothDeviceInformation>())
+                foreach (BluetoothDeviceInformation bluetoothDevice in BluetoothDevices.ToList())
                 {
                     if (bluetoothDevice.Id == id)
                     {
@@ -284,7 +284,7 @@ namespace BluetoothDiag
             {               
                 Console.WriteLine("Enumeration Complete! Bluetooth Devices in range:");               
 
-                foreach (BluetoothDeviceInformation bluetoothDevice in BluetoothDevices.ToList<BluetoothDeviceInformation>())
+                foreach (BluetoothDeviceInformation bluetoothDevice in BluetoothDevices.ToList())
                 {
                     Console.WriteLine("--------------");
                     Console.WriteLine("Name: " + bluetoothDevice.Name);
