@@ -211,18 +211,18 @@ namespace BluetoothDiag
             {
                 try
                 {
-                    int signalCategory = int.Parse(signalStrengthInDB);
-                    if (signalCategory > -60 && signalCategory <= 10)
+                    int signalStrength = int.Parse(signalStrengthInDB);
+                    if (signalStrength > -60 && signalStrength <= 10)
                         signalStrengthString = "Excellent";
-                    else if (signalCategory > -70 && signalCategory <= -60)
+                    else if (signalStrength > -70 && signalStrength <= -60)
                         signalStrengthString = "Very Good";
-                    else if (signalCategory > -80 && signalCategory <= -70)
+                    else if (signalStrength > -80 && signalStrength <= -70)
                         signalStrengthString = "Good";
-                    else if (signalCategory > -90 && signalCategory <= -80)
+                    else if (signalStrength > -90 && signalStrength <= -80)
                         signalStrengthString = "Low";
-                    else if (signalCategory > -100 && signalCategory <= -90)
+                    else if (signalStrength > -100 && signalStrength <= -90)
                         signalStrengthString = "Very Low";
-                    else if (signalCategory <= -100)
+                    else if (signalStrength <= -100)
                         signalStrengthString = "No Signal";
                 }
                 catch (FormatException ex)
